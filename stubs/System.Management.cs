@@ -1,0 +1,98 @@
+// Stand-in for Windows' service manager behind WMI Win32_Service. The service table is
+// services.txt beside the running program, one service a line: Name;DisplayName;State. It is read
+// at every call and written back after each start or stop.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace System.Management
+{
+    public class ObjectGetOptions { }
+
+    public class InvokeMethodOptions { }
+
+    public class ManagementBaseObject
+    {
+        internal Dictionary<string, object> Properties = new Dictionary<string, object>();
+
+        public object this[string propertyName]
+        {
+            get { return GetPropertyValue(propertyName); }
+        }
+
+        public virtual object GetPropertyValue(string propertyName)
+        {
+            object value;
+            if (!Properties.TryGetValue(propertyName, out value)) throw new Exception("Not found");
+            return value;
+        }
+    }
+
+    public class ManagementObject : ManagementBaseObject
+    {
+        private static readonly string[] Columns = { "Name", "DisplayName", "State" };
+        private readonly string _Name;
+
+        /// <summary>
+        /// The path "Win32_Service.Name='X'" names service X.
+        /// </summary>
+        public ManagementObject(string scope, string path, ObjectGetOptions options)
+        {
+            _Name = path.Substring(path.IndexOf('\'') + 1).TrimEnd('\'');
+        }
+
+        private static string TablePath
+        {
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "services.txt"); }
+        }
+
+        private string[] Find(List<string[]> table)
+        {
+            string[] service = table.FirstOrDefault(row => row[0] == _Name);
+            if (service == null) throw new Exception("Not found");
+            return service;
+        }
+
+        public override object GetPropertyValue(string propertyName)
+        {
+            int column = Array.IndexOf(Columns, propertyName);
+            if (column < 0) throw new Exception("Not found");
+            return Find(ReadTable())[column];
+        }
+
+        /// <summary>
+        /// StartService: 10 when already running, else 0 and Running. StopService: 5 when not
+        /// running, else 0 and Stopped.
+        /// </summary>
+        public ManagementBaseObject InvokeMethod(string methodName, ManagementBaseObject inParameters, InvokeMethodOptions options)
+        {
+            List<string[]> table = ReadTable();
+            string[] service = Find(table);
+            bool running = service[2] == "Running";
+            uint returnValue;
+            if (methodName == "StartService")
+            {
+                returnValue = running ? 10u : 0u;
+                service[2] = "Running";
+            }
+            else if (methodName == "StopService")
+            {
+                returnValue = running ? 0u : 5u;
+                if (running) service[2] = "Stopped";
+            }
+            else
+            {
+                throw new Exception("Not found");
+            }
+            File.WriteAllLines(TablePath, table.Select(row => string.Join(";", row)));
+            ManagementBaseObject result = new ManagementBaseObject();
+            result.Properties["ReturnValue"] = returnValue;
+            return result;
+        }
+
+        private static List<string[]> ReadTable()
+        {
+            return File.ReadAllLines(TablePath).Where(line => line != "").Select(line => line.Split(';')).ToList();
+        }
+    }
+}
