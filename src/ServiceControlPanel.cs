@@ -183,7 +183,7 @@ namespace Jalberex.Ihmp.LibrairieSysteme
                     _PB_StartStop.Click += new EventHandler(GestStartStop);
                     _PA_State.MouseUp += new MouseEventHandler(_PA_State_MouseUp);
                 }
-                _GBServiceCtrlPanel.Text = _GBServiceCtrlPanel.Text + " : " + DisplayNameService();
+                _GBServiceCtrlPanel.Text = "Service Control Panel : " + DisplayNameService();
             }
         }
         private void _PA_State_MouseUp(object sender, MouseEventArgs e)

@@ -90,6 +90,15 @@ public class ServiceControlPanelTests : IDisposable
     }
 
     [Fact]
+    public void ShowingAgainKeepsTitleWithDisplayNameOnce()
+    {
+        Show("Spooler");
+        _Panel.Visible = false;
+        _Panel.Visible = true;
+        Assert.Equal("Service Control Panel : Print Spooler", Child<GroupBox>("GBServiceCtrlPanel").Text);
+    }
+
+    [Fact]
     public void StartStopButtonTogglesService()
     {
         Show("Spooler");
