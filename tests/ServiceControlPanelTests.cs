@@ -12,6 +12,7 @@ using Xunit;
 public class ServiceControlPanelTests : IDisposable
 {
     private const string Table = "Spooler;Print Spooler;Running\nW32Time;Windows Time;Stopped\nNoDisplay;;Stopped\n";
+    private const string Placement = "PosX='5' PosY='6' Height='105' Width='260' Row='2'";
     private readonly Form _Form = new Form();
     private readonly ServiceControlPanel _Panel = new ServiceControlPanel();
 
@@ -41,7 +42,7 @@ public class ServiceControlPanelTests : IDisposable
 
     private void Show(string serviceName)
     {
-        Load("PosX='5' PosY='6' Height='105' Width='260' Row='2' ServiceName='" + serviceName + "'");
+        Load(Placement + " ServiceName='" + serviceName + "'");
         _Form.Controls.Add(_Panel.GetControl());
         _Form.Show();
     }
@@ -56,12 +57,12 @@ public class ServiceControlPanelTests : IDisposable
     [Fact]
     public void LoadXmlReadsPlacementAndReportsMissingAttributes()
     {
-        Assert.Equal("", Load("PosX='5' PosY='6' Height='105' Width='260' Row='2' ServiceName='Spooler'"));
+        Assert.Equal("", Load(Placement + " ServiceName='Spooler'"));
         Assert.Equal(new[] { "5", "6", "105", "260", "2" },
             new[] { _Panel.GetPosXControl(), _Panel.GetPosYControl(), _Panel.GetHauteurControl(), _Panel.GetLargeurControl(), _Panel.GetIDRowControl() });
         Assert.Equal(new[] { "5", "6", "105", "260", "2" }, new[] { _Panel.PosX, _Panel.PosY, _Panel.Hauteur, _Panel.Largeur, _Panel.IDRow });
 
-        Assert.Contains("ServiceName", Load("PosX='5' PosY='6' Height='105' Width='260' Row='2'"));
+        Assert.Contains("ServiceName", Load(Placement));
     }
 
     [Fact]
