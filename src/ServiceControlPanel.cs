@@ -208,16 +208,27 @@ namespace Jalberex.Ihmp.LibrairieSysteme
             }
         }
         /// <summary>
-        /// A restart is a stop, then a state read, then a start. The start runs only if the read
-        /// returns 0, meaning anything other than "Running", so a stop that failed or threw ends
-        /// the restart early.
+        /// A restart is a stop, a wait while the service is stop-pending, then a state read, then a
+        /// start. The start runs only if the read returns 0, meaning anything other than "Running",
+        /// so a stop that failed or threw ends the restart early.
         /// </summary>
         private void GestRestart(object sender, EventArgs e)
         {
             if (fStopService() != -1)
             {
-                // StopService can return before the service has fully stopped. A pending state is
-                // not "Running", so it still reads as 0 and the start goes ahead.
+                // StopService can return before the service has fully stopped, and a start sent
+                // while it is still stop-pending is refused, so wait up to 30 s for the stop to end.
+                try
+                {
+                    for (int i = 0; i < 300 && new ManagementObject("root\\CIMV2", "Win32_Service.Name='" + _NomService + "'", null).GetPropertyValue("State").ToString() == "Stop Pending"; i++)
+                    {
+                        System.Threading.Thread.Sleep(100);
+                    }
+                }
+                catch (Exception)
+                {
+                    // A failed read ends the wait; the state read below logs it.
+                }
                 if (fStateService() == 0)
                 {
                     if (fStartService() != -1)

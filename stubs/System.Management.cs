@@ -1,6 +1,7 @@
 // Stand-in for Windows' service manager behind WMI Win32_Service. The service table is
-// services.txt beside the running program, one service a line: Name;DisplayName;State. It is read
-// at every call and written back after each start or stop.
+// services.txt beside the running program, one service a line: Name;DisplayName;State, and for a
+// service that takes a moment to stop, a fourth field: how many milliseconds its stop takes. It is
+// read at every call and written back after each start or stop.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -61,8 +62,9 @@ namespace System.Management
         }
 
         /// <summary>
-        /// StartService: 10 when already running, else 0 and Running. StopService: 5 when not
-        /// running, else 0 and Stopped.
+        /// StartService: 0 and Running when stopped, else 10, as a service that is still stopping
+        /// counts as running. StopService: 5 when not running, else 0 and Stopped, or Stop Pending
+        /// for a service with a stop time.
         /// </summary>
         public ManagementBaseObject InvokeMethod(string methodName, ManagementBaseObject inParameters, InvokeMethodOptions options)
         {
@@ -72,13 +74,13 @@ namespace System.Management
             uint returnValue;
             if (methodName == "StartService")
             {
-                returnValue = running ? 10u : 0u;
-                service[2] = "Running";
+                returnValue = service[2] == "Stopped" ? 0u : 10u;
+                if (returnValue == 0) service[2] = "Running";
             }
             else if (methodName == "StopService")
             {
                 returnValue = running ? 0u : 5u;
-                if (running) service[2] = "Stopped";
+                if (running) service[2] = service.Length > 3 ? "Stop Pending" : "Stopped";
             }
             else
             {
@@ -90,9 +92,18 @@ namespace System.Management
             return result;
         }
 
+        /// <summary>
+        /// A pending stop has ended once its stop time has passed since the table was written.
+        /// </summary>
         private static List<string[]> ReadTable()
         {
-            return File.ReadAllLines(TablePath).Where(line => line != "").Select(line => line.Split(';')).ToList();
+            List<string[]> table = File.ReadAllLines(TablePath).Where(line => line != "").Select(line => line.Split(';')).ToList();
+            DateTime written = File.GetLastWriteTime(TablePath);
+            foreach (string[] row in table.Where(row => row[2] == "Stop Pending" && written.AddMilliseconds(int.Parse(row[3])) < DateTime.Now))
+            {
+                row[2] = "Stopped";
+            }
+            return table;
         }
     }
 }

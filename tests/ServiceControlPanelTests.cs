@@ -11,7 +11,7 @@ using Xunit;
 
 public class ServiceControlPanelTests : IDisposable
 {
-    private const string Table = "Spooler;Print Spooler;Running\nW32Time;Windows Time;Stopped\nNoDisplay;;Stopped\n";
+    private const string Table = "Spooler;Print Spooler;Running\nW32Time;Windows Time;Stopped\nNoDisplay;;Stopped\nSlow;Slow Service;Running;300\n";
     private const string Placement = "PosX='5' PosY='6' Height='105' Width='260' Row='2'";
     private readonly Form _Form = new Form();
     private readonly ServiceControlPanel _Panel = new ServiceControlPanel();
@@ -111,13 +111,15 @@ public class ServiceControlPanelTests : IDisposable
         Assert.Equal("STARTED\r\nSTOPPED\r\nSTARTED", Log);
     }
 
-    [Fact]
-    public void RestartStopsThenStarts()
+    [Theory]
+    [InlineData("Spooler;Print Spooler;Running")]
+    [InlineData("Slow;Slow Service;Running;300")]
+    public void RestartStopsThenStarts(string service)
     {
-        Show("Spooler");
+        Show(service.Split(';')[0]);
         Child<Button>("PB_Restart").PerformClick();
         Assert.Equal("STARTED\r\nSTOPPED\r\nSTARTED", Log);
-        Assert.Contains("Spooler;Print Spooler;Running", File.ReadAllText(TablePath));
+        Assert.Contains(service, File.ReadAllText(TablePath));
     }
 
     [Fact]
