@@ -350,11 +350,7 @@ namespace Jalberex.Ihmp.LibrairieSysteme
         /// </summary>
         private Font CalculFont(int HauteurControl)
         {
-            Font FTaille;
-
-            FTaille = new Font("Microsoft Sans Serif", 6, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
-
-            return FTaille;
+            return new Font("Microsoft Sans Serif", 6, FontStyle.Bold, GraphicsUnit.Point, 0);
         }
         public string GetLargeurControl()
         {
